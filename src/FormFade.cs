@@ -16,6 +16,15 @@ namespace WEBCapture
 		private float fadeThreshold;
 		private System.Windows.Forms.Timer fadeTimer;
 		private bool fadingIn;
+
+		public FormFade()
+		{
+			fadeStep = 0.01F;
+			fadeThreshold = 1.0F;
+			fadingIn = true;
+			InitializeComponent();
+		}
+
 		/// <summary>
 		/// The first close request while fading in is cancelled and starts the fade-out from full
 		/// opacity. The timer's later Close() arrives with fadingIn false, so that close goes
@@ -50,6 +59,13 @@ namespace WEBCapture
 				FormBorderStyle = FormBorderStyle.None;
 				Size = new Size(BackgroundImage.Width, BackgroundImage.Height);
 			}
+		}
+
+		private void FrmFade_MouseDown(object sender, MouseEventArgs e)
+		{
+			dragging = true;
+			dragPoint = new Point(e.X, e.Y);
+			Capture = true;
 		}
 
 		private void FrmFade_MouseMove(object sender, MouseEventArgs e)
