@@ -74,7 +74,7 @@ namespace WEBCapture
 	    /// </summary>
 	    public void LoadProfile()
 		{
-            string fileName = System.Environment.CurrentDirectory + "\\profile.ini";
+            string fileName = System.IO.Path.Combine(System.Environment.CurrentDirectory, "profile.ini");
 			Utility.Ini ini = new Utility.Ini(fileName);
 
 			try
@@ -92,7 +92,7 @@ namespace WEBCapture
 				
 				// Output goes into a per-day subfolder named yyyyMMdd under OutputPath.
 				string _today = System.DateTime.Today.ToString("yyyyMMdd");
-				_today = OutputPath+@"\" +_today;
+				_today = System.IO.Path.Combine(OutputPath, _today);
 				if(!System.IO.Directory.Exists(_today))
 					System.IO.Directory.CreateDirectory(_today);
 				TodayPath = _today;
@@ -160,6 +160,7 @@ namespace WEBCapture
 		{
 			System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
 
+			m_browser = null;
 			// ShellWindows also lists Explorer folder windows, so only windows whose host
 			// executable is iexplore are captured, and every one found is captured.
 			foreach( SHDocVw.WebBrowser wb in shellWindows)
@@ -169,13 +170,14 @@ namespace WEBCapture
 				{
 					m_browser = wb;
 					WebCapture();
-					OpenCaptureDirectory();
+					if(OpeningAfterCapture)
+						OpenCaptureDirectory();
 				}
 
 			}
 
-			// m_browser is not cleared between clicks, so this message appears only while no IE
-			// window has ever been found.
+			// m_browser is cleared at the start of each click, so this message appears whenever
+			// this click found no IE window.
 			if(m_browser==null)
 			{
 				System.Windows.Forms.MessageBox.Show("请先使用IE浏览器打开你要抓取的网页!", "敬告用户", MessageBoxButtons.OK , MessageBoxIcon.Information );
@@ -316,10 +318,10 @@ namespace WEBCapture
 			string ext=".jpg";
 			if(OutputFormat=="image/png")
 				ext=".png";
-			// Names have one-second resolution, so captures of several IE windows within the same
-			// second overwrite each other.
-			string fName=imagetime.ToString ("yyMMddHHmmss");
-			string f_name =TodayPath +"\\"+fName +ext;
+			// Names carry milliseconds, so the captures of several IE windows in one click each
+			// keep their own file.
+			string fName=imagetime.ToString ("yyMMddHHmmssfff");
+			string f_name =System.IO.Path.Combine(TodayPath, fName +ext);
 			BIG2_WebPage.Save(f_name, ici, ePara);
 			#endregion
 
@@ -340,7 +342,7 @@ namespace WEBCapture
 				float s = (float)w / (float)width;
 				float ww= height*s;
 				int h= (int)ww;
-				string f2_name =TodayPath +"\\"+fName+"_s"+ext;
+				string f2_name =System.IO.Path.Combine(TodayPath, fName+"_s"+ext);
 				// The full image is reloaded from disk because the in-memory bitmap was already
 				// disposed.
 				using (System.Drawing.Image im = System.Drawing.Image.FromFile(f_name))
@@ -502,7 +504,8 @@ namespace WEBCapture
 		#region OpenCaptureDirectory
 		private void OpenCaptureDirectory()
 		{
-			// Called once per captured IE window as well as from the browse button.
+			// Called once per captured IE window when OpeningAfterCapture is on, and from the
+			// browse button.
 			System.Diagnostics.Process.Start("explorer.exe",TodayPath);
 		}
 		#endregion
