@@ -117,7 +117,7 @@ namespace WEBCapture
 
 		/// <summary>
 		/// Each 10 ms tick moves the ratio by FadeStep. Opacity is clamped to 0..1, and the timer
-		/// stops once the ratio passes either bound.
+		/// stops once the ratio reaches either bound.
 		/// </summary>
 		private void fadeTimer_Tick(object sender, EventArgs e)
 		{
@@ -133,9 +133,9 @@ namespace WEBCapture
 				FormOpacity = Math.Max(0.0, fadeRatio);
 				fadeTimer.Enabled = fadeRatio > 0F;
 
-				// Closing only after the ratio has gone below zero means the Closing handler takes
-				// its non-cancelling branch.
-				if (fadeRatio < 0)
+				// Closing once the ratio has reached zero; fadingIn is false, so the Closing handler
+				// takes its non-cancelling branch.
+				if (fadeRatio <= 0)
 					Close();
 			}
 		}

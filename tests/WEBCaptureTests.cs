@@ -90,6 +90,26 @@ namespace WEBCapture.Tests
 		}
 
 		[Test]
+		public void FadeOutThatLandsOnZeroClosesTheDialog()
+		{
+			using (FormFade form = new FormFade())
+			{
+				// 0.25 is exact in binary, so the fade-out reaches exactly zero. A dialog still
+				// open at tick 100 is closed by the test, so a fault fails and does not hang.
+				form.FadeStep = 0.25F;
+				int ticks = 0;
+				Every(delegate
+				{
+					if (++ticks == 10 || ticks == 100)
+						form.Close();
+					return ticks >= 100 || (ticks > 10 && !form.Visible);
+				});
+				form.FadeDialog();
+				Assert.Less(ticks, 100);
+			}
+		}
+
+		[Test]
 		public void FormWithBackgroundImageIsBorderlessAtImageSize()
 		{
 			using (FormFade form = new FormFade())
