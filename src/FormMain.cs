@@ -30,6 +30,8 @@ namespace WEBCapture
 			IntPtr hdcBlt,              // HDC to print into,handle to the device context. 
 			UInt32 nFlags               // Optional flags,[in] specifies the drawing options. It can be one of the following values. 
 		);
+		[DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
 		#endregion
 
 		#region Private variable
@@ -291,8 +293,12 @@ namespace WEBCapture
 					PrintWindow(p, results, 0);
 					memoryGraphics.ReleaseHdc(results);
 					memoryGraphics.Flush();
-					System.Drawing.Image Pic = System.Drawing.Image.FromHbitmap(bitMap.GetHbitmap());
+					IntPtr hBitmap = bitMap.GetHbitmap();
+					System.Drawing.Image Pic = System.Drawing.Image.FromHbitmap(hBitmap);
 					FormGraphics.DrawImage( Pic,scrollLeft +(left),scrollTop+(top));
+					Pic.Dispose();
+					DeleteObject(hBitmap);
+					memoryGraphics.Dispose();
 				}
 			}			
 			#endregion

@@ -1,8 +1,9 @@
 // Stand-in for Internet Explorer's COM interop (SHDocVw and mshtml), which does not exist here:
 // only the members that FormMain calls. The open shell windows are the lines of shellwindows.txt
 // in the current folder: the host program's full path, a tab, and for a browser window the image
-// file of the page it shows. Each window gets a window tree in the user32 stand-in
-// (stubs/user32.c), whose PrintWindow draws the page's current view through this file.
+// file of the page it shows; each listing replaces the windows of the one before. Each window
+// gets a window tree in the user32 stand-in (stubs/user32.c), whose PrintWindow draws the page's
+// current view through this file.
 using System;
 using System.Collections;
 using System.Drawing;
@@ -19,6 +20,7 @@ namespace SHDocVw
 	{
 		public IEnumerator GetEnumerator()
 		{
+			WebBrowser.CloseAll();
 			ArrayList windows = new ArrayList();
 			if (File.Exists("shellwindows.txt"))
 				foreach (string line in File.ReadAllLines("shellwindows.txt"))
@@ -40,6 +42,11 @@ namespace SHDocVw
 		// The page server window of each browser, by handle; the delegate is kept from collection.
 		private static Hashtable servers = new Hashtable();
 		private static PrintCallback print = Print;
+
+		internal static void CloseAll()
+		{
+			servers.Clear();
+		}
 
 		static WebBrowser()
 		{

@@ -271,6 +271,31 @@ namespace WEBCapture.Tests
 			}
 		}
 
+		[Test]
+		public void RepeatedCapturesKeepNoViewInMemory()
+		{
+			// Six views a capture, each a 1280x1024 bitmap of 5 MB.
+			SavePage("page0.png", 1280, 6000);
+			File.WriteAllLines("shellwindows.txt", new[] { "/opt/ie/iexplore.exe\tpage0.png" });
+			using (FormMain main = new FormMain())
+			{
+				main.Show();
+				Button capture = Find<Button>(main, "btnCapture");
+				long before = 0;
+				// Collected after each capture, memory swings by up to two pages; kept views
+				// would add 30 MB a capture.
+				for (int i = 0; i < 9; i++)
+				{
+					capture.PerformClick();
+					GC.Collect();
+					GC.WaitForPendingFinalizers();
+					if (i == 0)
+						before = Process.GetCurrentProcess().WorkingSet64;
+				}
+				Assert.Less(Process.GetCurrentProcess().WorkingSet64 - before, 150 << 20);
+			}
+		}
+
 		private static string WaitForLine(string file)
 		{
 			for (int i = 0; i < 100 && !File.Exists(file); i++)
