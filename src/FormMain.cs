@@ -225,9 +225,9 @@ namespace WEBCapture
 			#region 建立捕捉画面用,及总画布(bitmap)
 			//建立捕捉画面用 (bitmap)
 			System.Drawing.Bitmap bitMap = new System.Drawing.Bitmap(clientWidth, clientHeight, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
-			// Example: scrollWidth 1024, scrollHeight 3000 gives a 1020x2992 canvas, which is
-			// later drawn into a 1020x2996 output.
-			System.Drawing.Bitmap BIG_WebPage = new System.Drawing.Bitmap(scrollWidth + left, scrollHeight + top - offSet, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+			// Example: scrollWidth 1024, scrollHeight 3000 gives a 1020x2996 canvas, the
+			// size of the output it is later drawn into.
+			System.Drawing.Bitmap BIG_WebPage = new System.Drawing.Bitmap(scrollWidth + left, scrollHeight + top, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 			System.Drawing.Graphics FormGraphics = System.Drawing.Graphics.FromImage(BIG_WebPage);
 			System.Drawing.Graphics memoryGraphics = null;
 			#endregion
@@ -266,9 +266,10 @@ namespace WEBCapture
             
 			#region 逐行滚动到页面底部
 			// This first pass scrolls through every row. The loop leaves rowcount equal to the
-			// number of views, and the decrement turns it into the last row index. Example:
+			// number of views, and the decrement turns it into the last row index. A row is added
+			// while the view before it ends above the page bottom. Example:
 			// scrollHeight 3000, clientHeight 800 gives rows 0..3 at tops 0, 795, 1590, 2385.
-			for (; rowcount*clientHeight<scrollHeight; rowcount++) 
+			for (; rowcount*(clientHeight-5)+5<scrollHeight; rowcount++) 
 			{
 				// Stepping by clientHeight-5 overlaps neighbouring views by 5 px.
 				doc.body.setAttribute("scrollTop", (clientHeight-5)*rowcount, 0);
@@ -278,7 +279,7 @@ namespace WEBCapture
 
             
 			#region 开始捉图
-			for(int colcount =0;colcount*clientWidth<scrollWidth;colcount++)
+			for(int colcount =0;colcount*(clientWidth-5)+5<scrollWidth;colcount++)
 			{
 				doc.body.setAttribute("scrollLeft", (clientWidth-5)*colcount, 0);
 				scrollLeft = (int)doc.body.getAttribute("scrollLeft",0);

@@ -256,10 +256,10 @@ namespace WEBCapture.Tests
 					using (Bitmap shot = new Bitmap(shots[2 * i]))
 					{
 						Assert.AreEqual(new Size(width, height), shot.Size);
-						// Each view lands 4 px up and left, and the canvas is stretched by 4 px.
+						// Each view lands 4 px up and left.
 						for (int x = 50; x < pages[i].Width; x += 100)
 							for (int y = 50; y < pages[i].Height; y += 100)
-								Assert.AreEqual(page.GetPixel(x, y), shot.GetPixel(x - 4, (int)Math.Round((y - 4) * height / (height - 4.0))), "at " + x + "," + y);
+								Assert.AreEqual(page.GetPixel(x, y), shot.GetPixel(x - 4, y - 4), "at " + x + "," + y);
 					}
 					StringAssert.EndsWith("_s.png", shots[2 * i + 1]);
 					using (Image small = Image.FromFile(shots[2 * i + 1]))
