@@ -282,7 +282,7 @@ namespace WEBCapture.Tests
 				main.Show();
 				Button capture = Find<Button>(main, "btnCapture");
 				long before = 0;
-				// Collected after each capture, memory swings by up to two pages; kept views
+				// Collected after each capture, memory swings by up to about 100 MB; kept views
 				// would add 30 MB a capture.
 				for (int i = 0; i < 9; i++)
 				{
