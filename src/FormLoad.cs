@@ -56,8 +56,8 @@ namespace WEBCapture
 		/// </summary>
 		private void frmLoad_Load(object sender, EventArgs e)
 		{
-			FormMain frmPassword = new FormMain();
-			frmPassword.FadeDialog();
+			FormMain frmMain = new FormMain();
+			frmMain.FadeDialog();
 			Close();
 		}
 		#endregion
