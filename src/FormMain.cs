@@ -215,7 +215,7 @@ namespace WEBCapture
 			int top = 0-  offSet;
 
 			//得到被捕捉页面的长/宽 (Scroll Height/ Scroll WIdth)
-			IntPtr results;
+			IntPtr hdc;
 			doc.body.setAttribute("scroll", "yes", 0);
 			int scrollHeight = (int)doc.body.getAttribute("scrollHeight", 0);
 			int scrollWidth = (int)doc.body.getAttribute("scrollWidth", 0);
@@ -227,8 +227,8 @@ namespace WEBCapture
 			System.Drawing.Bitmap bitMap = new System.Drawing.Bitmap(clientWidth, clientHeight, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 			// Example: scrollWidth 1024, scrollHeight 3000 gives a 1020x2996 canvas, the
 			// size of the output it is later drawn into.
-			System.Drawing.Bitmap BIG_WebPage = new System.Drawing.Bitmap(scrollWidth + left, scrollHeight + top, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
-			System.Drawing.Graphics FormGraphics = System.Drawing.Graphics.FromImage(BIG_WebPage);
+			System.Drawing.Bitmap webPage = new System.Drawing.Bitmap(scrollWidth + left, scrollHeight + top, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+			System.Drawing.Graphics pageGraphics = System.Drawing.Graphics.FromImage(webPage);
 			System.Drawing.Graphics memoryGraphics = null;
 			#endregion
 
@@ -288,15 +288,15 @@ namespace WEBCapture
 				for(int rowcount2 = rowcount;rowcount2>=0 ;rowcount2--)
 				{
 					memoryGraphics = System.Drawing.Graphics.FromImage(bitMap);
-					results = memoryGraphics.GetHdc();
+					hdc = memoryGraphics.GetHdc();
 					doc.body.setAttribute("scrollTop", (clientHeight-5)*rowcount2, 0);
 					scrollTop = (int)doc.body.getAttribute("scrollTop",0);
-					PrintWindow(p, results, 0);
-					memoryGraphics.ReleaseHdc(results);
+					PrintWindow(p, hdc, 0);
+					memoryGraphics.ReleaseHdc(hdc);
 					memoryGraphics.Flush();
 					IntPtr hBitmap = bitMap.GetHbitmap();
 					System.Drawing.Image Pic = System.Drawing.Image.FromHbitmap(hBitmap);
-					FormGraphics.DrawImage( Pic,scrollLeft +(left),scrollTop+(top));
+					pageGraphics.DrawImage( Pic,scrollLeft +(left),scrollTop+(top));
 					Pic.Dispose();
 					DeleteObject(hBitmap);
 					memoryGraphics.Dispose();
@@ -308,9 +308,9 @@ namespace WEBCapture
 		    int width= scrollWidth +left;
 			int height=scrollHeight+top;
 
-            System.Drawing.Bitmap BIG2_WebPage = new System.Drawing.Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
-			System.Drawing.Graphics smallgragh = System.Drawing.Graphics.FromImage(BIG2_WebPage);
-			smallgragh.DrawImage(BIG_WebPage,0,0,width,height);
+            System.Drawing.Bitmap outputPage = new System.Drawing.Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+			System.Drawing.Graphics outputGraphics = System.Drawing.Graphics.FromImage(outputPage);
+			outputGraphics.DrawImage(webPage,0,0,width,height);
 
 			#region Create screen picture
 			System.DateTime imagetime = System.DateTime.Now;
@@ -328,17 +328,17 @@ namespace WEBCapture
 			// Names carry milliseconds, so the captures of several IE windows in one click each
 			// keep their own file.
 			string fName=imagetime.ToString ("yyMMddHHmmssfff");
-			string f_name =System.IO.Path.Combine(TodayPath, fName +ext);
-			BIG2_WebPage.Save(f_name, ici, ePara);
+			string imagePath =System.IO.Path.Combine(TodayPath, fName +ext);
+			outputPage.Save(imagePath, ici, ePara);
 			#endregion
 
 			doc = null;
 			memoryGraphics.Dispose();
-			FormGraphics.Dispose();
-			smallgragh.Dispose();
+			pageGraphics.Dispose();
+			outputGraphics.Dispose();
 			bitMap.Dispose();
-			BIG_WebPage.Dispose();
-			BIG2_WebPage.Dispose();
+			webPage.Dispose();
+			outputPage.Dispose();
 			
 			if(CreateSmallPicture)
 			{
@@ -349,10 +349,10 @@ namespace WEBCapture
 				float s = (float)w / (float)width;
 				float ww= height*s;
 				int h= (int)ww;
-				string f2_name =System.IO.Path.Combine(TodayPath, fName+"_s"+ext);
+				string smallPicturePath =System.IO.Path.Combine(TodayPath, fName+"_s"+ext);
 				// The full image is reloaded from disk because the in-memory bitmap was already
 				// disposed.
-				using (System.Drawing.Image im = System.Drawing.Image.FromFile(f_name))
+				using (System.Drawing.Image im = System.Drawing.Image.FromFile(imagePath))
 				{
 					System.Drawing.Image image = new System.Drawing.Bitmap(w, h);
 					System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(image);
@@ -360,7 +360,7 @@ namespace WEBCapture
 					g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
 					g.Clear(System.Drawing.Color.White);
 					g.DrawImage(im, new System.Drawing.Rectangle(0, 0, w, h), new System.Drawing.Rectangle(0, 0, width, height), System.Drawing.GraphicsUnit.Pixel);
-					image.Save(f2_name, ici, ePara);
+					image.Save(smallPicturePath, ici, ePara);
 					g.Dispose();
 					image.Dispose();
 					im.Dispose();
