@@ -316,7 +316,7 @@ namespace WEBCapture
 			System.DateTime imagetime = System.DateTime.Now;
 			System.IO.Directory.CreateDirectory(OutputPath);
 			System.Drawing.Imaging.EncoderParameters ePara = new System.Drawing.Imaging.EncoderParameters(1);
-			long jpegQuality = (long)System.Convert.ToInt64(Quality);
+			long jpegQuality = System.Convert.ToInt64(Quality);
 			ePara.Param[0] = new System.Drawing.Imaging.EncoderParameter(
 				System.Drawing.Imaging.Encoder.Quality,jpegQuality);
 			// ici is null when no encoder matches. LoadProfile only sets the two MIME types
@@ -346,9 +346,8 @@ namespace WEBCapture
 				// The thumbnail keeps the aspect ratio. Example: width 1020 scaled to 400 gives
 				// s≈0.392, so a height of 2996 becomes 1174.
 				int w= SmallPictureWidth;
-				float s = (float)w / (float)width;
-				float ww= height*s;
-				int h= (int)ww;
+				float s = (float)w / width;
+				int h= (int)(height*s);
 				string smallPicturePath =System.IO.Path.Combine(TodayPath, fName+"_s"+ext);
 				// The full image is reloaded from disk because the in-memory bitmap was already
 				// disposed.
